@@ -496,7 +496,7 @@ public sealed class CbAudioEngine : IDisposable
                         tb.AddSamples(b, 0, b.Length);
                     }
                     // alla rete: stessi campioni ridotti 48 → 8 kHz, a 30 ms/pacchetto
-                    if (net != null && net.Mode != CbNetMode.Off)
+                    if (net != null && net.Mode != NetMode.Off)
                         for (int off = 0; off < wav.Length; off += 1440)
                         {
                             var pkt = new short[240];
@@ -679,7 +679,7 @@ public sealed class CbAudioEngine : IDisposable
         float peak = 0;
         // One 8 kHz sample per 6 input samples. A 30 ms block of 1440 gives 240. Any partial group
         // at the end is dropped.
-        short[]? net48 = !pa && Net != null && Net.Mode != CbNetMode.Off ? new short[n / 6] : null;
+        short[]? net48 = !pa && Net != null && Net.Mode != NetMode.Off ? new short[n / 6] : null;
         float acc = 0; int ai = 0;
         for (int i = 0; i < n; i++)
         {

@@ -36,7 +36,7 @@ public sealed class CbController : IDisposable
         // before both restart, so received audio always has a target.
         CbAudioEngine.EnsureRogerFiles();
         Engine.Net = Net;
-        Net.AudioReceived = Engine.FeedNetwork;
+        Net.AudioReceived += Engine.FeedNetwork;
         RestartAudio();
         RestartNet();
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Buffers;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
@@ -9,7 +10,6 @@ using System.Threading;
 using System.Threading.Channels;
 using System.Threading.Tasks;
 using MQTTnet;
-using MQTTnet.Client;
 
 namespace CbSimulator;
 
@@ -54,7 +54,7 @@ public sealed class CbNetwork : IDisposable
 
     private sealed record RoomKeys(string Room, string Topic, byte[] Key);
 
-    public int Mode => mode;
+    public NetMode Mode => (NetMode)mode;
     /// <summary>
     /// UDP modes count as connected as soon as they start. The relay counts only while the broker
     /// session is up.
@@ -242,10 +242,10 @@ public sealed class CbNetwork : IDisposable
             {
                 if (cl == null)
                 {
-                    cl = new MqttFactory().CreateMqttClient();
+                    cl = new MqttClientFactory().CreateMqttClient();
                     cl.ApplicationMessageReceivedAsync += e =>
                     {
-                        try { OnMqtt(e.ApplicationMessage.PayloadSegment.ToArray()); } catch { }
+                        try { OnMqtt(e.ApplicationMessage.Payload.ToArray()); } catch { }
                         return Task.CompletedTask;
                     };
                     mqtt = cl;

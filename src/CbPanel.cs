@@ -59,13 +59,13 @@ public abstract class CbPanel : Canvas
         return Add(tb, x, y, w);
     }
 
-    protected Ellipse Led(double cx, double cy, double d)
+    protected Ellipse Led(double cx, double cy, double d = 12)
     {
         var e = new Ellipse { Stroke = Gfx.Br("#101010"), StrokeThickness = 1.5, Fill = Gfx.Br("#3A0A0A") };
         return Add(e, cx - d / 2, cy - d / 2, d, d);
     }
 
-    protected static void SetLed(Ellipse e, bool on, string onCol)
+    protected static void SetLed(Ellipse e, bool on, string onCol = "#FF3B30")
     {
         var key = on ? onCol : "";
         // The last applied state is cached in Tag so repeated calls with the same state skip
@@ -87,7 +87,7 @@ public abstract class CbPanel : Canvas
     }
 
     /// <summary>Glass gel lens overlay.</summary>
-    protected Border Glass(double x, double y, double w, double h, double r)
+    protected Border Glass(double x, double y, double w, double h, double r = 3)
     {
         // Hit testing is off so clicks reach the controls under the lens. The stops at 0.42 and
         // 0.43 make a hard highlight edge.
@@ -98,11 +98,16 @@ public abstract class CbPanel : Canvas
     }
 
     protected KnobControl Knob(KnobKind kind, double cx, double cy, double size, Action<double> onVal,
-                               bool dots = false, bool recess = false)
+                               bool dots = false, bool recess = false, bool metalFrame = false)
     {
         // The recess is added first so it draws behind the knob. It is 10 wider, leaving a 5-pixel
         // rim showing.
         if (recess) Recess(cx, cy, size + 10);
+        // The chrome frame sits behind the knob the same way, in the Metal knob's gradient.
+        if (metalFrame)
+            Add(new Ellipse { Fill = Gfx.Lin(new Point(0, 0), new Point(1, 1), (0, "#FFFFFF"), (0.3, "#9BA3A8"), (0.55, "#EDEFF0"), (0.8, "#59616A"), (1, "#C9CFD2")),
+                              Stroke = Gfx.Br("#15191B"), StrokeThickness = 1.2, IsHitTestVisible = false },
+                cx - size / 2 - 5, cy - size / 2 - 5, size + 10, size + 10);
         var k = new KnobControl { Kind = kind, ShowDots = dots };
         Add(k, cx - size / 2, cy - size / 2, size, size);
         if (onVal != null) k.ValueChanged += onVal;

@@ -2,9 +2,12 @@ namespace CbSimulator;
 
 public enum CbModel { Alan48, ZodiacM5034, GalaxyPluto, ColtExcalibur, HyGainV, MagnumS9, HamMultimode3, ElbexMaster34 }
 
+/// <summary>CbNetwork transports, in the order NetworkWindow stores them.</summary>
+public enum NetMode { Off, Lan, Server, PublicRelay }
+
 public enum MeterKind { Alan, Zodiac, Galaxy, ColtSignal, ColtSwr, HyGain, Magnum, Ham }
 
-public enum SlideKind { Silver, Dark, Chrome }
+public enum SlideKind { Silver, Dark, Chrome, PanelPull, Slide }
 
 public enum KnobKind
 {
