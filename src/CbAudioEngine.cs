@@ -366,7 +366,7 @@ public sealed class CbAudioEngine : IDisposable
     /// <summary>Cartella Assets accanto all'eseguibile.</summary>
     public static string AssetsDir => Path.Combine(AppContext.BaseDirectory, "Assets");
 
-    /// <summary>Scrive in Assets\*.wav i file roger mancanti (da risorse embedded o beep standard).</summary>
+    /// <summary>Scrive in Assets\*.wav i file roger mancanti (da risorse embedded, peewit per l'Hy-Gain, altrimenti beep standard).</summary>
     public static void EnsureRogerFiles()
     {
         try
@@ -377,7 +377,7 @@ public sealed class CbAudioEngine : IDisposable
             string dest = Path.Combine(AssetsDir, file);
             // Existing files are never overwritten, so a file put in its place is kept.
             if (File.Exists(dest)) continue;
-            float[]? src = file == CbController.RogerFileFor(CbModel.HyGainV) ? LoadHySample()
+            float[]? src = file == CbController.RogerFileFor(CbModel.HyGainV) ? LoadHySample() ?? PeewitSamples()
                 : file == CbController.RogerFileFor(CbModel.MagnumS9) ? LoadMagSample()
                 : file == CbController.RogerFileFor(CbModel.HamMultimode3) ? LoadEmbedded("ham_roger.wav")
                 : file == CbController.RogerFileFor(CbModel.ElbexMaster34) ? LoadEmbedded("elbex_roger.wav")
@@ -447,7 +447,7 @@ public sealed class CbAudioEngine : IDisposable
     }
 
     /// <summary>Fischio a due tratti modulati in frequenza (1→1.5 kHz, poi 1.45→2.95 kHz), 330 ms in totale.</summary>
-    private float[] PeewitSamples()
+    private static float[] PeewitSamples()
     {
         int total = Rate * 330 / 1000;
         var a = new float[total];

@@ -119,4 +119,30 @@ public class ControllerTests
         c.SetPtt(true);
         Assert.False(c.Engine.Tx);
     }
+
+    [Fact]
+    public void Ham_rf_and_comp_reach_the_engine()
+    {
+        using var c = Rig.Controller();
+        c.SetModel(CbModel.HamMultimode3);
+        c.HamRf = 0.5;
+        Assert.Equal(0.5f, c.Engine.RfGain);
+        c.SetHamDx(false);
+        Assert.Equal(0.2f, c.Engine.RfGain, 5);  // LOC scales the RF gain
+        c.SetHamComp(0);
+        Assert.Equal(0.85f, c.Engine.MicGain);
+        c.SetHamComp(2);
+        Assert.Equal(0.45f, c.Engine.MicGain);
+    }
+
+    [Fact]
+    public void A_fresh_hygain_roger_file_is_the_peewit()
+    {
+        string hy = Path.Combine(CbAudioEngine.AssetsDir, CbController.RogerFileFor(CbModel.HyGainV));
+        string alan = Path.Combine(CbAudioEngine.AssetsDir, CbController.RogerFileFor(CbModel.Alan48));
+        File.Delete(hy); File.Delete(alan);
+        CbAudioEngine.EnsureRogerFiles();
+        using (var r = new NAudio.Wave.WaveFileReader(hy)) Assert.Equal(330, (int)r.TotalTime.TotalMilliseconds);
+        using (var r = new NAudio.Wave.WaveFileReader(alan)) Assert.Equal(200, (int)r.TotalTime.TotalMilliseconds);
+    }
 }
