@@ -105,7 +105,7 @@ public abstract class CbPanel : Canvas
         if (recess) Recess(cx, cy, size + 10);
         // The chrome frame sits behind the knob the same way, in the Metal knob's gradient.
         if (metalFrame)
-            Add(new Ellipse { Fill = Gfx.Lin(new Point(0, 0), new Point(1, 1), (0, "#FFFFFF"), (0.3, "#9BA3A8"), (0.55, "#EDEFF0"), (0.8, "#59616A"), (1, "#C9CFD2")),
+            Add(new Ellipse { Fill = KnobControl.MetalChrome(),
                               Stroke = Gfx.Br("#15191B"), StrokeThickness = 1.2, IsHitTestVisible = false },
                 cx - size / 2 - 5, cy - size / 2 - 5, size + 10, size + 10);
         var k = new KnobControl { Kind = kind, ShowDots = dots };

@@ -65,6 +65,11 @@ public class KnobControl : FrameworkElement
         (0.0, "#FFFFFF"), (0.2, "#9EA4A8"), (0.45, "#F4F6F7"), (0.7, "#6C7276"), (1.0, "#D9DDDF"));
 
     /// <summary>
+    /// The Metal knob's chrome, shared with CbPanel's metal frame.
+    /// </summary>
+    internal static Brush MetalChrome() => Gfx.Lin(new Point(0, 0), new Point(1, 1), (0, "#FFFFFF"), (0.3, "#9BA3A8"), (0.55, "#EDEFF0"), (0.8, "#59616A"), (1, "#C9CFD2"));
+
+    /// <summary>
     /// Pointer angle about the centre, in degrees from -180 to 180. 0 is to the right and angles
     /// grow clockwise.
     /// </summary>
@@ -141,7 +146,7 @@ public class KnobControl : FrameworkElement
                 // The shadow and the glare drawn after Pop stay outside the rotation, so the light
                 // seems fixed while the grip and the pointer turn.
                 dc.DrawEllipse(Gfx.Br("#66000000"), null, new Point(c.X + 1.5, c.Y + 4), dr, dr);
-                dc.DrawEllipse(Gfx.Lin(new Point(0, 0), new Point(1, 1), (0, "#FFFFFF"), (0.3, "#9BA3A8"), (0.55, "#EDEFF0"), (0.8, "#59616A"), (1, "#C9CFD2")), new Pen(Gfx.Br("#15191B"), 1.2), c, dr, dr);
+                dc.DrawEllipse(MetalChrome(), new Pen(Gfx.Br("#15191B"), 1.2), c, dr, dr);
                 dc.PushTransform(rot);
                 var grip = new Pen(Gfx.Br("#3C444A"), 0.8);
                 for (int i = 0; i < 60; i++) dc.DrawLine(grip, Co(c, i * 6, dr * 0.88), Co(c, i * 6, dr * 0.97));
