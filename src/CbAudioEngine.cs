@@ -282,7 +282,8 @@ public sealed class CbAudioEngine : IDisposable
             for (int i = 0; i < len && offset + i < t.Length; i++)
             {
                 double env = Math.Exp(-i / (48000 * 2.2 / 1000.0));
-                double noise = rnd.NextDouble() * 2 - 1;
+                // Random.Shared: rnd belongs to ProcessRx, which uses it under rxLock on another thread.
+                double noise = Random.Shared.NextDouble() * 2 - 1;
                 double tone = Math.Sin(2 * Math.PI * 1500 * i / 48000.0);
                 double low = Math.Sin(2 * Math.PI * 380 * i / 48000.0);
                 t[offset + i] += (float)((noise * 0.55 + tone * 0.45 + low * 0.35) * env * amp);
@@ -493,7 +494,13 @@ public sealed class CbAudioEngine : IDisposable
                             short v = (short)(wav[i] * 32767f);
                             b[i * 2] = (byte)(v & 0xFF); b[i * 2 + 1] = (byte)(v >> 8 & 0xFF);
                         }
-                        tb.AddSamples(b, 0, b.Length);
+                        // Fed as the output drains, since the buffer holds only 400 ms and a roger can be 3 s.
+                        for (int o = 0; o < b.Length; o += 2880)
+                        {
+                            int n = Math.Min(2880, b.Length - o);
+                            while (tb == txBuf && tb.BufferLength - tb.BufferedBytes < n) Thread.Sleep(10);
+                            tb.AddSamples(b, o, n);
+                        }
                     }
                     // alla rete: stessi campioni ridotti 48 → 8 kHz, a 30 ms/pacchetto
                     if (net != null && net.Mode != NetMode.Off)

@@ -252,7 +252,7 @@ public sealed class CbController : IDisposable
     public double GalSwrCal { get => S.GalSwrCal; set { S.GalSwrCal = Math.Clamp(value, 0, 1); Touch(); } }
     public double GalFine { get => S.GalFine; set { S.GalFine = Math.Clamp(value, 0, 1); Touch(); } }
     public double GalCoarse { get => S.GalCoarse; set { S.GalCoarse = Math.Clamp(value, 0, 1); Touch(); } }
-    /// <summary>0 = Beep (roger), 1 = NB, 2 = CB 10 kHz, 3 = Boost (tasti indipendenti).</summary>
+    /// <summary>0 = R.B (roger), 1 = NB/ANL, 2 = ON (contatore), 3 = +10 kHz, 4 = SWR, 5 = S/RF (tasti indipendenti).</summary>
     public void SetGal(int idx, bool pressed)
     {
         S.SwGal[idx] = pressed ? 1 : 0;

@@ -172,10 +172,12 @@ public sealed class CbNetwork : IDisposable
     private void Loop()
     {
         var ep = new IPEndPoint(IPAddress.Any, 0);
+        // This session's own socket: after Stop and a new Start, run is true again but this one is closed.
+        var u = udp!;
         while (run)
         {
             byte[] p;
-            try { p = udp!.Receive(ref ep); }
+            try { p = u.Receive(ref ep); }
             catch (SocketException) { if (!run) break; Thread.Sleep(20); continue; }
             catch { break; }
             // Header is 4 magic bytes, 1 type byte, 4-byte instance id, 1 room-length byte, room

@@ -145,4 +145,25 @@ public class ControllerTests
         using (var r = new NAudio.Wave.WaveFileReader(hy)) Assert.Equal(330, (int)r.TotalTime.TotalMilliseconds);
         using (var r = new NAudio.Wave.WaveFileReader(alan)) Assert.Equal(200, (int)r.TotalTime.TotalMilliseconds);
     }
+
+    [Fact]
+    public void A_long_roger_reaches_the_tx_output_whole()
+    {
+        using var c = Rig.Controller(s => s.RogerBeep = true);
+        string file = Path.Combine(CbAudioEngine.AssetsDir, c.Engine.RogerFile);
+        try
+        {
+            using (var w = new NAudio.Wave.WaveFileWriter(file, new NAudio.Wave.WaveFormat(48000, 16, 1)))
+                w.WriteSamples(Enumerable.Repeat((short)8000, 48000).ToArray(), 0, 48000);   // 1 s
+            // The TX output as Start makes it; the test drains it the way the device would.
+            var tb = new NAudio.Wave.BufferedWaveProvider(new NAudio.Wave.WaveFormat(48000, 16, 1)) { DiscardOnBufferOverflow = true, BufferDuration = TimeSpan.FromMilliseconds(400) };
+            typeof(CbAudioEngine).GetField("txBuf", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.SetValue(c.Engine, tb);
+            Rig.Over(c);
+            int got = 0;
+            var buf = new byte[2880];
+            for (int i = 0; i < 80; i++) { Thread.Sleep(30); got += tb.Read(buf, 0, Math.Min(buf.Length, tb.BufferedBytes)); }
+            Assert.Equal(96000, got);
+        }
+        finally { File.Delete(file); }
+    }
 }
