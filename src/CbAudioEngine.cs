@@ -28,7 +28,7 @@ public sealed class CbAudioEngine : IDisposable
     /// <summary>
     /// 6720 samples, 140 ms at 48 kHz.
     /// </summary>
-    private readonly float[] ecBuf = new float[48000 * 140 / 1000];
+    private readonly float[] ecBuf = new float[Rate * 140 / 1000];
     /// <summary>
     /// Comb lengths of about 28.9, 37.0 and 41.1 ms.
     /// </summary>
@@ -265,7 +265,7 @@ public sealed class CbAudioEngine : IDisposable
         idleSw.Restart();
         // Samples owed for the elapsed time, kept between 48 (1 ms) and 9600 (200 ms). A 30 ms
         // tick gives about 1440.
-        int n = (int)Math.Clamp(ms * 48000 / 1000.0, 48, 9600);
+        int n = (int)Math.Clamp(ms * Rate / 1000.0, 48, 9600);
         ProcessRx(new float[n], false, false);
     }
 
@@ -275,22 +275,22 @@ public sealed class CbAudioEngine : IDisposable
     {
         // 1440 samples (30 ms). Each burst is 576 samples (12 ms) with a 2.2 ms decay. The second
         // starts at 9 ms and overlaps the first.
-        var t = new float[48000 * 30 / 1000];
+        var t = new float[Rate * 30 / 1000];
         void Burst(int offset, double amp)
         {
-            int len = 48000 * 12 / 1000;
+            int len = Rate * 12 / 1000;
             for (int i = 0; i < len && offset + i < t.Length; i++)
             {
-                double env = Math.Exp(-i / (48000 * 2.2 / 1000.0));
+                double env = Math.Exp(-i / (Rate * 2.2 / 1000.0));
                 // Random.Shared: rnd belongs to ProcessRx, which uses it under rxLock on another thread.
                 double noise = Random.Shared.NextDouble() * 2 - 1;
-                double tone = Math.Sin(2 * Math.PI * 1500 * i / 48000.0);
-                double low = Math.Sin(2 * Math.PI * 380 * i / 48000.0);
+                double tone = Math.Sin(2 * Math.PI * 1500 * i / Rate);
+                double low = Math.Sin(2 * Math.PI * 380 * i / Rate);
                 t[offset + i] += (float)((noise * 0.55 + tone * 0.45 + low * 0.35) * env * amp);
             }
         }
         Burst(0, 0.55);
-        Burst(48000 * 9 / 1000, 0.28);
+        Burst(Rate * 9 / 1000, 0.28);
         // Swapped under the lock that ProcessRx holds while mixing.
         lock (rxLock) { clickBuf = t; clickPos = 0; }
     }
@@ -428,7 +428,7 @@ public sealed class CbAudioEngine : IDisposable
         int n;
         // Stops once about 3 s (144000 samples) is reached. It can overshoot by up to one
         // 4800-sample read.
-        while ((n = sp.Read(buf, 0, buf.Length)) > 0 && acc.Count < 48000 * 3)
+        while ((n = sp.Read(buf, 0, buf.Length)) > 0 && acc.Count < Rate * 3)
             for (int i = 0; i < n; i++) acc.Add(Math.Clamp(buf[i], -1f, 1f));
         return acc.Count > 0 ? acc.ToArray() : null;
     }

@@ -61,13 +61,13 @@ namespace CbSimulator
                     // The broker default is applied only when the host is empty or the port still
                     // holds the custom-server value 47800, so a broker the user typed with another
                     // port is kept.
-                    if (string.IsNullOrWhiteSpace(host.Text) || port.Text == "47800") { host.Text = "broker.hivemq.com"; port.Text = 8883.ToString(); }
+                    if (string.IsNullOrWhiteSpace(host.Text) || port.Text == CbNetwork.DefaultPort.ToString()) { host.Text = CbNetwork.PublicBroker; port.Text = CbNetwork.PublicPort.ToString(); }
                 }
-                else if (sel == 2 && port.Text == "8883")  // back on the custom server: restore a plain-UDP field
+                else if (sel == 2 && port.Text == CbNetwork.PublicPort.ToString())  // back on the custom server: restore a plain-UDP field
                 {
                     // Only the suggested broker name is cleared; a host the user typed stays.
-                    if (host.Text == "broker.hivemq.com") host.Text = "";
-                    port.Text = "47800";
+                    if (host.Text == CbNetwork.PublicBroker) host.Text = "";
+                    port.Text = CbNetwork.DefaultPort.ToString();
                 }
             };
             var ok = new Button { Content = "OK", IsDefault = true, Width = 90, Margin = new Thickness(0, 14, 8, 0) };
