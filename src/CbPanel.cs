@@ -174,9 +174,8 @@ public abstract class CbPanel : Canvas
         dg.Children.Add(new GeometryDrawing(Gfx.Br("#20FFFFFF"), null, new RectangleGeometry(new Rect(0, 1.7, 6, 0.5))));
         // Absolute viewport units fix the tile at 6 by 3 pixels, so the grain keeps its scale on
         // any panel size.
-        var db = new DrawingBrush(dg) { TileMode = TileMode.Tile, Viewport = new Rect(0, 0, 6, 3), ViewportUnits = BrushMappingMode.Absolute,
-                                        Viewbox = new Rect(0, 0, 6, 3), ViewboxUnits = BrushMappingMode.Absolute };
-        return db;
+        return new DrawingBrush(dg) { TileMode = TileMode.Tile, Viewport = new Rect(0, 0, 6, 3), ViewportUnits = BrushMappingMode.Absolute,
+                                      Viewbox = new Rect(0, 0, 6, 3), ViewboxUnits = BrushMappingMode.Absolute };
     }
 
     protected static Brush DotsBrush()

@@ -106,13 +106,13 @@ public sealed class MagnumPanel : CbPanel
         // FM display panel
         Pl(new Border{Background=Gfx.Vert("#0B1230","#060A1E"),CornerRadius=new CornerRadius(3),BorderBrush=Gfx.Br("#1B2240"),BorderThickness=new Thickness(2),IsHitTestVisible=false},868,60,392,94);
         freq=Pl(new FreqDisplay { SegColor="#2F7BFF", GhostColor="#2F7BFF" },884,70,360,74);
-        ((FrameworkElement)freq).Effect=new DropShadowEffect{Color=Gfx.C("#2F7BFF"),BlurRadius=10,ShadowDepth=0,Opacity=.8};
+        freq.Effect=new DropShadowEffect{Color=Gfx.C("#2F7BFF"),BlurRadius=10,ShadowDepth=0,Opacity=.8};
         Txt("MHz",1288,130,50,18);
 
         // LCD panel
         Pl(new Border{Background=Gfx.Vert("#17308C","#0F2266"),CornerRadius=new CornerRadius(3),BorderBrush=Gfx.Br("#1B2240"),BorderThickness=new Thickness(2),IsHitTestVisible=false},1368,60,106,94);
         disp=Pl(new SevenSegDisplay { SegColor="#6FA6FF", GhostColor="#2F7BFF", Skew=6 },1378,68,86,78);
-        ((FrameworkElement)disp).Effect=new DropShadowEffect{Color=Gfx.C("#2F7BFF"),BlurRadius=10,ShadowDepth=0,Opacity=.8};
+        disp.Effect=new DropShadowEffect{Color=Gfx.C("#2F7BFF"),BlurRadius=10,ShadowDepth=0,Opacity=.8};
         Txt("FREQUENCY",1405,168,200,24);
 
         // side text
