@@ -595,7 +595,7 @@ public sealed class CbAudioEngine : IDisposable
                 bool fil = Fil, anl = Anl;
                 // Hiss is turned down under strong signals: db = -50 gives 1, db = -30 or above
                 // gives the 0.15 minimum.
-                float clickGain = Math.Clamp((-30f - db) / 20f, 0.15f, 1f);
+                float hissGain = Math.Clamp((-30f - db) / 20f, 0.15f, 1f);
                 for (int i = 0; i < n; i++)
                 {
                     float v = src[i];
@@ -613,7 +613,7 @@ public sealed class CbAudioEngine : IDisposable
                         nLp += 0.35f * (w - nLp);
                         nHp += 0.015f * (nLp - nHp);
                         float hiss = (nLp - nHp) * 2.2f * noiseAmp;
-                        v += hiss * clickGain;
+                        v += hiss * hissGain;
                     }
                     v = Math.Clamp(v * amp, -1f, 1f);
                     short s16 = (short)(v * 32767f);
@@ -686,7 +686,7 @@ public sealed class CbAudioEngine : IDisposable
         float peak = 0;
         // One 8 kHz sample per 6 input samples. A 30 ms block of 1440 gives 240. Any partial group
         // at the end is dropped.
-        short[]? net48 = !pa && Net != null && Net.Mode != NetMode.Off ? new short[n / 6] : null;
+        short[]? net8k = !pa && Net != null && Net.Mode != NetMode.Off ? new short[n / 6] : null;
         float acc = 0; int ai = 0;
         for (int i = 0; i < n; i++)
         {
@@ -703,13 +703,13 @@ public sealed class CbAudioEngine : IDisposable
                 if (echoMon != null) echoMon[i] = v;       // monitor locale dell'eco
             }
             v *= paGain;
-            if (net48 != null)                            // accumula a 8 kHz (media di 6 campioni)
+            if (net8k != null)                            // accumula a 8 kHz (media di 6 campioni)
             {
                 acc += v;
                 if (++ai == 6)
                 {
                     int t = i / 6;
-                    if (t < net48.Length) net48[t] = (short)(Math.Clamp(acc / 6, -1f, 1f) * 32767f);
+                    if (t < net8k.Length) net8k[t] = (short)(Math.Clamp(acc / 6, -1f, 1f) * 32767f);
                     acc = 0; ai = 0;
                 }
             }
@@ -717,7 +717,7 @@ public sealed class CbAudioEngine : IDisposable
             outb[i * 2] = (byte)(s16 & 0xFF); outb[i * 2 + 1] = (byte)(s16 >> 8 & 0xFF);
         }
         if (echoMon != null) PushMonitor(echoMon);
-        if (net48 != null) Net!.SendAudio(net48);
+        if (net8k != null) Net!.SendAudio(net8k);
         peak = Math.Min(1f, peak);
         // Instant attack, then 20% per block toward the new peak.
         TxLevel = peak > TxLevel ? peak : TxLevel * 0.8f + peak * 0.2f;

@@ -82,12 +82,12 @@ namespace CbSimulator
             Label("EC-980", 40, 44, 110, 22, "#33B35A", true, TextAlignment.Left);
 
             // Left side: metal disc.
-            var onTip = new Ellipse
+            var disc = new Ellipse
             {
                 Fill = Gfx.Lin(new Point(0, 0), new Point(1, 1), (0, "#F2F2F2"), (.5, "#8C9296"), (1, "#3A3E40")),
                 Stroke = Gfx.Br("#111111"), StrokeThickness = 1.5, IsHitTestVisible = false
             };
-            Add(onTip, 36, 78, 70, 70);
+            Add(disc, 36, 78, 70, 70);
 
             // Small indicator scale around the disc (marking).
             for (int i = 0; i < 36; i++)

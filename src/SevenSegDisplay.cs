@@ -19,9 +19,7 @@ public class SevenSegDisplay : FrameworkElement
     /// <summary>Optional second segment color: with it, the RIGHT (units) digit is lit COLOR2
     /// and the LEFT (tens) digit COLOR, without drawing two displays on top of each other.</summary>
     public string? SegColor2 { get; set; }
-    /// <summary>Ghost-segment color (an unlit segment still glows a little); defaults to
-    /// the lit color at low opacity. Gray on white backgrounds — a green ghost there reads
-    /// as "that display is lit green".</summary>
+    /// <summary>Slant of the digits in degrees; a positive value leans the tops to the right.</summary>
     public double Skew { get; set; }
 
     private int _n;
@@ -52,7 +50,7 @@ public class SevenSegDisplay : FrameworkElement
                       new Point(cx - t / 2, cy + len / 2 - t / 2), new Point(cx - t / 2, cy - len / 2 + t / 2) };
         var sg = new StreamGeometry();
         // Filled, closed figure drawn with a null pen, so only the fill shows.
-        using (var cxx = sg.Open()) { cxx.BeginFigure(p[0], true, true); cxx.PolyLineTo(new[] { p[1], p[2], p[3], p[4], p[5] }, true, false); }
+        using (var ctx = sg.Open()) { ctx.BeginFigure(p[0], true, true); ctx.PolyLineTo(new[] { p[1], p[2], p[3], p[4], p[5] }, true, false); }
         sg.Freeze();
         dc.DrawGeometry(b, null, sg);
     }
